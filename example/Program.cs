@@ -18,7 +18,8 @@ namespace VoussoirPlugin03.Example
                 Console.WriteLine($"  input  {input.NickName}: {input.Name}");
             foreach (var output in component.Params.Output)
                 Console.WriteLine($"  output {output.NickName}: {output.Name}");
-            Console.WriteLine($"  icon {component.Icon_24x24.Width}x{component.Icon_24x24.Height}");
+            var icon = component.Icon_24x24;
+            Console.WriteLine($"  icon {icon.Width}x{icon.Height}");
 
             var inputs = FlatVault(0);
             for (var i = 0; i < inputs.Length; i++)
