@@ -12,7 +12,7 @@ namespace VoussoirPlugin03.Example
     {
         public static void Main()
         {
-            var component = new SprTri();
+            var component = Solve(FlatVault(0));
             Console.WriteLine($"{component.Name} ({component.NickName}): tab {component.Category}, panel {component.SubCategory}");
             foreach (var input in component.Params.Input)
                 Console.WriteLine($"  input  {input.NickName}: {input.Name}");
@@ -20,11 +20,6 @@ namespace VoussoirPlugin03.Example
                 Console.WriteLine($"  output {output.NickName}: {output.Name}");
             var icon = component.Icon_24x24;
             Console.WriteLine($"  icon {icon.Width}x{icon.Height}");
-
-            var inputs = FlatVault(0);
-            for (var i = 0; i < inputs.Length; i++)
-                component.Params.Input[i].VolatileData = inputs[i];
-            component.ComputeData();
 
             var springers = (GH_Structure<GH_Brep>)component.Params.Output[0].VolatileData;
             var voussoirs = (GH_Structure<GH_Brep>)component.Params.Output[1].VolatileData;
@@ -36,6 +31,16 @@ namespace VoussoirPlugin03.Example
                         springer.Vertices.Select(v => $"({v.Location.X:0.###}, {v.Location.Y:0.###}, {v.Location.Z:0.###})")));
                 Console.WriteLine($"  {voussoirs.get_DataList(path).Count} voussoirs");
             }
+        }
+
+        // Creates the component and solves it on the inputs, handed to its params as Grasshopper does.
+        public static SprTri Solve(params IGH_Structure[] inputs)
+        {
+            var component = new SprTri();
+            for (var i = 0; i < inputs.Length; i++)
+                component.Params.Input[i].VolatileData = inputs[i];
+            component.ComputeData();
+            return component;
         }
 
         // The inputs S, L, V and Pu of a flat vault over x 0..4, y 0..2, shifted along x, one branch per shift:

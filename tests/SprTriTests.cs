@@ -12,15 +12,6 @@ namespace VoussoirPlugin03.Tests
 {
     public class SprTriTests
     {
-        private static SprTri Solve(params IGH_Structure[] inputs)
-        {
-            var component = new SprTri();
-            for (var i = 0; i < inputs.Length; i++)
-                component.Params.Input[i].VolatileData = inputs[i];
-            component.ComputeData();
-            return component;
-        }
-
         private static GH_Structure<GH_Brep> Output(SprTri component, int index) =>
             (GH_Structure<GH_Brep>)component.Params.Output[index].VolatileData;
 
@@ -49,7 +40,7 @@ namespace VoussoirPlugin03.Tests
         [Fact]
         public void FlatVaultGetsFourSpringersAndItsVoussoirsInOrder()
         {
-            var component = Solve(Program.FlatVault(0));
+            var component = Program.Solve(Program.FlatVault(0));
 
             AssertSpringers(Output(component, 0), 0, 0);
             var voussoirs = Output(component, 1).get_DataList(new GH_Path(0)).Select(g => g.Value).ToList();
@@ -64,7 +55,7 @@ namespace VoussoirPlugin03.Tests
         [Fact]
         public void EachBranchStandsOnItsOwnSpringerLines()
         {
-            var springers = Output(Solve(Program.FlatVault(0, 10)), 0);
+            var springers = Output(Program.Solve(Program.FlatVault(0, 10)), 0);
 
             Assert.Equal(2, springers.PathCount);
             AssertSpringers(springers, 0, 0);
@@ -74,7 +65,7 @@ namespace VoussoirPlugin03.Tests
         [Fact]
         public void NothingWiredGivesEmptyOutputs()
         {
-            var component = Solve();
+            var component = Program.Solve();
 
             Assert.Equal(0, Output(component, 0).PathCount);
             Assert.Equal(0, Output(component, 1).PathCount);
