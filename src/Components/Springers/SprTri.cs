@@ -92,7 +92,7 @@ namespace VoussoirPlugin03.Components.Springers
                     .ToList();
 
                 var s = mainSrf.Surfaces[0].AlignNormalToWorldZ();
-                var thicc = 1;
+                var thickness = 1;
                 var pts = breps.Select(v => AreaMassProperties.Compute(v).Centroid).ToList();
                 var ptBreps = new Point3d(pts.Average(p => p.X), pts.Average(p => p.Y), pts.Average(p => p.Z));
                 var segA = new Line(spanLines[0].PointAtStart, spanLines[0].PointAtEnd);
@@ -106,7 +106,7 @@ namespace VoussoirPlugin03.Components.Springers
                 directionVector.Unitize();
                 if (planeA.ZAxis * (directionVector) < 0)
                     planeA.Flip();
-                var ls = new Line(segA.From + planeA.ZAxis * thicc, segA.To + planeA.ZAxis * thicc);
+                var ls = new Line(segA.From + planeA.ZAxis * thickness, segA.To + planeA.ZAxis * thickness);
                 ls.Extend(300, 300);
                 var divPtAA = segB.From;
                 var divPtBB = segB.To;
@@ -117,7 +117,7 @@ namespace VoussoirPlugin03.Components.Springers
                 directionVector2.Unitize();
                 if (planeA2.ZAxis * (directionVector) < 0)
                     planeA2.Flip();
-                var ls2 = new Line(segA.From + planeA.ZAxis * thicc, segA.To + planeA.ZAxis * thicc);
+                var ls2 = new Line(segA.From + planeA.ZAxis * thickness, segA.To + planeA.ZAxis * thickness);
                 ls2.Extend(300, 300);
 
                 var infoPlaneProjectionPoints = new List<Vector3d>();
