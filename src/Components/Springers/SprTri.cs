@@ -237,16 +237,15 @@ namespace VoussoirPlugin03.Components.Springers
                                 var plane = divisionPlanesU[i + planeIndex];
 
 
-                                var unionBreps = baselineFaces[0];
-                                var unionBrepsMesh = baselineFacesTwo[0];
+                                var baselineFaceTwo = baselineFacesTwo[0];
 
-                                var topHighestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topHighestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderByDescending(p => p.Z)
                                     .First();
 
-                                var topLowestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topLowestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderBy(p => p.Z)
@@ -276,16 +275,15 @@ namespace VoussoirPlugin03.Components.Springers
                                 var plane = divisionPlanesU[i + planeIndex];
 
 
-                                var unionBreps = baselineFaces.Last();
-                                var unionBrepsMesh = baselineFacesTwo.Last();
+                                var baselineFaceTwo = baselineFacesTwo.Last();
 
-                                var topHighestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topHighestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderByDescending(p => p.Z)
                                     .First();
 
-                                var topLowestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topLowestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderBy(p => p.Z)
@@ -368,21 +366,20 @@ namespace VoussoirPlugin03.Components.Springers
                                     .CurvePlane(spanLines[1], divisionPlanesU[i + planeIndex], RhinoMath.ZeroTolerance)[0]
                                     .PointA;
 
-                                var unionBreps = voussoirsOneNearTheMiddlePolys[0];
-                                var unionBrepsMesh = voussoirsBNearTheMiddlePolys[0];
+                                var baselineFaceTwo = voussoirsBNearTheMiddlePolys[0];
 
                                 var borderPointTwo = Intersection
                                     .CurvePlane(spanLines[0], divisionPlanesU[i + planeIndex], RhinoMath.ZeroTolerance)[0]
                                     .PointA;
                                 c_centerPoints.Append(new GH_Point(borderPointTwo));
 
-                                var topHighestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topHighestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderByDescending(p => p.Z)
                                     .First();
 
-                                var topLowestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topLowestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderBy(p => p.Z)
@@ -452,19 +449,18 @@ namespace VoussoirPlugin03.Components.Springers
                                     .CurvePlane(spanLines[0], divisionPlanesU[i + planeIndex], RhinoMath.ZeroTolerance)[0]
                                     .PointA;
 
-                                var unionBreps = voussoirsOneNearTheMiddlePolys.Last();
-                                var unionBrepsMesh = voussoirsBNearTheMiddlePolys.Last();
+                                var baselineFaceTwo = voussoirsBNearTheMiddlePolys.Last();
 
                                 var borderPointTwo = Intersection
                                     .CurvePlane(spanLines[1], divisionPlanesU[i + planeIndex], RhinoMath.ZeroTolerance)[0]
                                     .PointA;
-                                var topHighestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topHighestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderByDescending(p => p.Z)
                                     .First();
 
-                                var topLowestPoint = unionBrepsMesh.Vertices.Select(v => v.Location)
+                                var topLowestPoint = baselineFaceTwo.Vertices.Select(v => v.Location)
                                     .OrderBy(p => Math.Abs(plane.DistanceTo(p)))
                                     .Take(2)
                                     .OrderBy(p => p.Z)
