@@ -151,10 +151,9 @@ namespace VoussoirPlugin03.Components.Springers
                     var pointTwo = planeTwo.Origin;
                     var pointMid = new Point3d((pointOne.X + pointTwo.X) / 2, (pointOne.Y + pointTwo.Y) / 2,
                         (pointOne.Z + pointTwo.Z) / 2);
-                    var spanLineMidPointMiddle = pointMid;
                     var newXaxis = divisionPlanesU[i].XAxis;
                     var newYaxis = divisionPlanesU[i].YAxis;
-                    var midPlane = new Plane(spanLineMidPointMiddle, newXaxis,
+                    var midPlane = new Plane(pointMid, newXaxis,
                         newYaxis);
 
                     var deviationFromPlane = pointOne.DistanceTo(pointTwo) * 0.8;
@@ -317,10 +316,9 @@ namespace VoussoirPlugin03.Components.Springers
                     var pointTwo = planeTwo.Origin;
                     var pointMid = new Point3d((pointOne.X + pointTwo.X) / 2, (pointOne.Y + pointTwo.Y) / 2,
                         (pointOne.Z + pointTwo.Z) / 2);
-                    var spanLineMidPointMiddle = pointMid;
                     var newXaxis = divisionPlanesU[i].XAxis;
                     var newYaxis = divisionPlanesU[i].YAxis;
-                    var midPlane = new Plane(spanLineMidPointMiddle, newXaxis,
+                    var midPlane = new Plane(pointMid, newXaxis,
                         newYaxis);
 
                     var deviationFromPlane = pointOne.DistanceTo(pointTwo) * 0.8;
