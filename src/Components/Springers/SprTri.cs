@@ -61,7 +61,7 @@ namespace VoussoirPlugin03.Components.Springers
             var c_boundaryPoints = new GH_Structure<GH_Point>();
             var c_spanLineMidPoints = new GH_Structure<GH_Point>();
 
-            var cGHC_voussoirBoundingLines = new GH_Structure<GH_Curve>();
+            var c_voussoirBoundingLines = new GH_Structure<GH_Curve>();
             var g_divisionPlanesVOut = new GH_Structure<GH_Plane>();
 
 
@@ -120,7 +120,7 @@ namespace VoussoirPlugin03.Components.Springers
                 var ls2 = new Line(segA.From + planeA.ZAxis * thickness, segA.To + planeA.ZAxis * thickness);
                 ls2.Extend(300, 300);
 
-                var infoPlaneProjectionPoints = new List<Vector3d>();
+                var planeProjectionDirections = new List<Vector3d>();
                 foreach (var plane in divisionPlanesU)
                 {
                     Intersection.LinePlane(segA, plane, out var tA);
@@ -130,11 +130,11 @@ namespace VoussoirPlugin03.Components.Springers
                     lineF = new Line(lineCrvPoint, lineLsPoint);
                     var directionVector3 = lineF.Direction;
                     directionVector3.Unitize();
-                    infoPlaneProjectionPoints.Add(directionVector3);
+                    planeProjectionDirections.Add(directionVector3);
                 }
 
-                var planeA3 = new Plane(segA.From, segA.To, segA.From + infoPlaneProjectionPoints[0] * 1);
-                var planeB = new Plane(segB.From, segB.To, segB.From + -infoPlaneProjectionPoints[0] * 1);
+                var planeA3 = new Plane(segA.From, segA.To, segA.From + planeProjectionDirections[0] * 1);
+                var planeB = new Plane(segB.From, segB.To, segB.From + -planeProjectionDirections[0] * 1);
                 var baselineBPoints = new List<Point3d>();
                 var baselineBBPoints = new List<Point3d>();
 
@@ -304,10 +304,10 @@ namespace VoussoirPlugin03.Components.Springers
                 }
 
                 var baselineB = new Line(baselineBPoints[0], baselineBPoints.Last());
-                cGHC_voussoirBoundingLines.Append(new GH_Curve(new LineCurve(baselineB)));
+                c_voussoirBoundingLines.Append(new GH_Curve(new LineCurve(baselineB)));
 
                 var baselineBB = new Line(baselineBBPoints[0], baselineBBPoints.Last());
-                cGHC_voussoirBoundingLines.Append(new GH_Curve(new LineCurve(baselineBB)));
+                c_voussoirBoundingLines.Append(new GH_Curve(new LineCurve(baselineBB)));
                 for (var i = 0; i < divisionPlanesU.Count - 1; i++)
                 {
                     var planeOne = divisionPlanesU[i];
