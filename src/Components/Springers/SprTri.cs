@@ -100,7 +100,7 @@ namespace VoussoirPlugin03.Components.Springers
                 var divPtA = segA.From;
                 var divPtB = segA.To;
                 var divPtC = segA.From;
-                var planeA = new Plane(divPtA, divPtB, divPtC + Plane.WorldXY.ZAxis * 1);
+                var planeA = new Plane(divPtA, divPtB, divPtC + Plane.WorldXY.ZAxis);
                 var lineF = new Line(ptBreps, segA.PointAt(0.5));
                 var directionVector = lineF.Direction;
                 directionVector.Unitize();
@@ -111,7 +111,7 @@ namespace VoussoirPlugin03.Components.Springers
                 var divPtAA = segB.From;
                 var divPtBB = segB.To;
                 var divPtCC = segB.From;
-                var planeA2 = new Plane(divPtAA, divPtBB, divPtCC + Plane.WorldXY.ZAxis * 1);
+                var planeA2 = new Plane(divPtAA, divPtBB, divPtCC + Plane.WorldXY.ZAxis);
                 lineF = new Line(ptBreps, segB.PointAt(0.5));
                 var directionVector2 = lineF.Direction;
                 directionVector2.Unitize();
@@ -133,8 +133,8 @@ namespace VoussoirPlugin03.Components.Springers
                     planeProjectionDirections.Add(directionVector3);
                 }
 
-                var planeA3 = new Plane(segA.From, segA.To, segA.From + planeProjectionDirections[0] * 1);
-                var planeB = new Plane(segB.From, segB.To, segB.From + -planeProjectionDirections[0] * 1);
+                var planeA3 = new Plane(segA.From, segA.To, segA.From + planeProjectionDirections[0]);
+                var planeB = new Plane(segB.From, segB.To, segB.From + -planeProjectionDirections[0]);
                 var baselineBPoints = new List<Point3d>();
                 var baselineBBPoints = new List<Point3d>();
 
